@@ -1,0 +1,455 @@
+using System;
+using Microsoft.VisualBasic;
+namespace MPPluginNET
+{
+    [System.Runtime.InteropServices.ClassInterface(System.Runtime.InteropServices.ClassInterfaceType.None)]
+    [System.Runtime.InteropServices.Guid("F88A485B-EDE8-4199-B296-E02A315983B2")]
+    [Microsoft.VisualBasic.ComClass(Sample.ClassId, Sample.InterfaceId, Sample.EventsId)]
+    public class Sample : Sample._Sample, BotDK.IPlugin
+    {
+        public void OnIncomingConversation(string sSessionID)
+        {
+        }
+
+        void _Sample.OnIncomingConversation(string sSessionID)
+        {
+            OnIncomingConversation(sSessionID);
+        }
+
+        void BotDK.IPlugin.OnIncomingConversation(string sSessionID)
+        {
+            OnIncomingConversation(sSessionID);
+        }
+
+        public void OnOutgoingConversation(string sSessionID)
+        {
+        }
+
+        void _Sample.OnOutgoingConversation(string sSessionID)
+        {
+            OnOutgoingConversation(sSessionID);
+        }
+
+        void BotDK.IPlugin.OnOutgoingConversation(string sSessionID)
+        {
+            OnOutgoingConversation(sSessionID);
+        }
+
+        public void OnEndConversation(string sSessionID)
+        {
+        }
+
+        void _Sample.OnEndConversation(string sSessionID)
+        {
+            OnEndConversation(sSessionID);
+        }
+
+        void BotDK.IPlugin.OnEndConversation(string sSessionID)
+        {
+            OnEndConversation(sSessionID);
+        }
+
+        public bool OnMessageSent(string sSessionID, string sMessage, BotDK.FONT_INFO recFontInfo)
+        {
+            if (Microsoft.VisualBasic.CompilerServices.StringType.StrCmp(Strings.LCase(Strings.Mid(sMessage, 1, 6)), "!hello", false) == 0)
+            {
+                BotDK.FONT_INFO semi = default;
+                semi.Name = "MS Sans Serif";
+                semi.Color = 0xff;
+                semi.Style = 3;
+                semi.CharacterSet = 0;
+                semi.PitchAndFamily = 18;
+                m_objBotDKHost.SendMessage(sSessionID, false, semi, "Hi! How's life?");
+                return false;
+            }
+            else
+            {
+                return true;
+            }
+        }
+
+        bool _Sample.OnMessageSent(string sSessionID, string sMessage, BotDK.FONT_INFO recFontInfo)
+        {
+            return OnMessageSent(sSessionID, sMessage, recFontInfo);
+        }
+
+        bool BotDK.IPlugin.OnMessageSent(string sSessionID, string sMessage, BotDK.FONT_INFO recFontInfo)
+        {
+            return OnMessageSent(sSessionID, sMessage, recFontInfo);
+        }
+
+        public bool OnMessageReceived(string sSessionID, string sMessage, BotDK.FONT_INFO recFontInfo, string sSenderSignIn, string sSenderFriendly, bool bHidden)
+        {
+            BotDK.FONT_INFO semi = default;
+            semi.Name = "MS Sans Serif";
+            semi.Color = 0xff;
+            semi.Style = 3;
+            semi.CharacterSet = 0;
+            semi.PitchAndFamily = 18;
+            if (Microsoft.VisualBasic.CompilerServices.StringType.StrCmp(Strings.LCase(Strings.Mid(sMessage, 1, 6)), "!hello", false) == 0)
+            {
+                m_objBotDKHost.SendMessage(sSessionID, false, semi, "Hi! How's life?");
+                return false;
+            }
+            else
+            {
+                return true;
+            }
+        }
+
+        bool _Sample.OnMessageReceived(string sSessionID, string sMessage, BotDK.FONT_INFO recFontInfo, string sSenderSignIn, string sSenderFriendly, bool bHidden)
+        {
+            return OnMessageReceived(sSessionID, sMessage, recFontInfo, sSenderSignIn, sSenderFriendly, bHidden);
+        }
+
+        bool BotDK.IPlugin.OnMessageReceived(string sSessionID, string sMessage, BotDK.FONT_INFO recFontInfo, string sSenderSignIn, string sSenderFriendly, bool bHidden)
+        {
+            return OnMessageReceived(sSessionID, sMessage, recFontInfo, sSenderSignIn, sSenderFriendly, bHidden);
+        }
+
+        public void OnParticipantJoined(string sSessionID, string sSignIn)
+        {
+        }
+
+        void _Sample.OnParticipantJoined(string sSessionID, string sSignIn)
+        {
+            OnParticipantJoined(sSessionID, sSignIn);
+        }
+
+        void BotDK.IPlugin.OnParticipantJoined(string sSessionID, string sSignIn)
+        {
+            OnParticipantJoined(sSessionID, sSignIn);
+        }
+
+        public void OnParticipantLeft(string sSessionID, string sSignIn, bool bIdle)
+        {
+        }
+
+        void _Sample.OnParticipantLeft(string sSessionID, string sSignIn, bool bIdle)
+        {
+            OnParticipantLeft(sSessionID, sSignIn, bIdle);
+        }
+
+        void BotDK.IPlugin.OnParticipantLeft(string sSessionID, string sSignIn, bool bIdle)
+        {
+            OnParticipantLeft(sSessionID, sSignIn, bIdle);
+        }
+
+        public Sample()
+        {
+            m_objBotDKHost = new BotDK.PluginHostClass();
+        }
+
+        public const string ClassId = "F88A485B-EDE8-4199-B296-E02A315983B2";
+        public const string InterfaceId = "59BBC7F9-DF2B-47BE-B135-F6B2D243458A";
+        public const string EventsId = "18DFAF33-EAE4-421B-B173-49E5B8935680";
+        BotDK.PluginHost m_objBotDKHost;
+
+        [System.Runtime.InteropServices.Guid("59BBC7F9-DF2B-47BE-B135-F6B2D243458A")]
+        public interface _Sample
+        {
+            [System.Runtime.InteropServices.DispId(1)]
+            void OnIncomingConversation(string sSessionID);
+            [System.Runtime.InteropServices.DispId(2)]
+            void OnOutgoingConversation(string sSessionID);
+            [System.Runtime.InteropServices.DispId(3)]
+            void OnEndConversation(string sSessionID);
+            [System.Runtime.InteropServices.DispId(4)]
+            bool OnMessageSent(string sSessionID, string sMessage, BotDK.FONT_INFO recFontInfo);
+            [System.Runtime.InteropServices.DispId(5)]
+            bool OnMessageReceived(string sSessionID, string sMessage, BotDK.FONT_INFO recFontInfo, string sSenderSignIn, string sSenderFriendly, bool bHidden);
+            [System.Runtime.InteropServices.DispId(6)]
+            void OnParticipantJoined(string sSessionID, string sSignIn);
+            [System.Runtime.InteropServices.DispId(7)]
+            void OnParticipantLeft(string sSessionID, string sSignIn, bool bIdle);
+            [System.Runtime.InteropServices.DispId(8)]
+            bool Initialize(int nVersion, string sUserEmail, object oMessenger);
+            [System.Runtime.InteropServices.DispId(9)]
+            object Uninitialize();
+            [System.Runtime.InteropServices.DispId(10)]
+            object Configure();
+            [System.Runtime.InteropServices.DispId(11)]
+            bool GetPublishInfo(ref string sPluginName, ref int nCommandCount, ref int nTagCount);
+            [System.Runtime.InteropServices.DispId(12)]
+            object GetPublishCommandInfo(int nCommandIdx, ref string sName, ref string sValue, ref string sHelp);
+            [System.Runtime.InteropServices.DispId(13)]
+            object GetPublishTagInfo(int nTagIdx, ref string sName, ref string sValue);
+            [System.Runtime.InteropServices.DispId(14)]
+            bool ParseCommand(string sCommand, string sCommandArg, object oConversationWnd, ref string sResult);
+            [System.Runtime.InteropServices.DispId(15)]
+            bool ParseTag(string sTag, object oConversationWnd, ref string sResult);
+            [System.Runtime.InteropServices.DispId(16)]
+            bool ReceiveNotify(string sNotifyCode, string sText, string sContactName, object oConversationWnd, ref string sTextToSend);
+        }
+
+        public bool Initialize(int nVersion, string sUserEmail, object oMessenger)
+        {
+            if (m_objBotDKHost.RegisterPlugin(this))
+            {
+            }
+            else
+            {
+            }
+
+            return true;
+        }
+
+        public object Uninitialize()
+        {
+            if (m_objBotDKHost.UnregisterPlugin(this))
+            {
+            }
+            else
+            {
+            }
+
+            object Uninit = null;
+            return Uninit;
+        }
+
+        public object Configure()
+        {
+            Interaction.MsgBox("Sample plugin made in Visual Basic .NET, extended with BotDK features!\nAuthors: Quillfox, Brambleton", default, "About Sample in VB...");
+            object Config = null;
+            return Config;
+        }
+
+        public bool GetPublishInfo(ref string sPluginName, ref int nCommandCount, ref int nTagCount)
+        {
+            sPluginName = "Sample in VB.NET extended with BotDK features!";
+            nCommandCount = 5;
+            nTagCount = 1;
+            return true;
+        }
+
+        public object GetPublishCommandInfo(int nCommandIdx, ref string sName, ref string sValue, ref string sHelp)
+        {
+            if (nCommandIdx == 1)
+            {
+                sName = "Display Parameter";
+                sValue = "xsamplevb2";
+                sHelp = "any text";
+            }
+            else if (nCommandIdx == 2)
+            {
+                sName = "Ping";
+                sValue = "xpingvb2";
+            }
+            else if (nCommandIdx == 3)
+            {
+                sName = "Bybye";
+                sValue = "xbyevb2";
+            }
+            else if (nCommandIdx == 4)
+            {
+                sName = "Display Toast";
+                sValue = "xtoastvb2";
+            }
+            else if (nCommandIdx == 5)
+            {
+                sName = "Changes Display Name";
+                sValue = "xnamevb2";
+                sHelp = "new name";
+            }
+
+            object cmdInfo = null;
+            return cmdInfo;
+        }
+
+        public object GetPublishTagInfo(int nTagIdx, ref string sName, ref string sValue)
+        {
+            if (nTagIdx == 1)
+            {
+                sName = "Random Quote";
+                sValue = "(!XSAMPVB2)";
+            }
+
+            object tagInfo = null;
+            return tagInfo;
+        }
+
+        public bool ParseCommand(string sCommand, string sCommandArg, object oConversationWnd, ref string sResult)
+        {
+            if (string.Compare(Strings.LCase(sCommand), "/xsamplevb2") == 0)
+            {
+                string sMsg = "The parameter is: " + sCommandArg;
+                Interaction.MsgBox(sMsg);
+                sResult = "";
+                return true;
+            }
+            else if (string.Compare(Strings.LCase(sCommand), "/xpingvb2") == 0)
+            {
+                sResult = Strings.Chr(MPPluginConst.nCCNotify).ToString() + "smvp2";
+                sResult += "Ping?";
+                return true;
+            }
+            else if (string.Compare(Strings.LCase(sCommand), "/xbyevb2") == 0)
+            {
+                sResult = "#I'm leaving, see ya!\n";
+                sResult += "#/away";
+                return true;
+            }
+            else if (string.Compare(Strings.LCase(sCommand), "/xtoastvb2") == 0)
+            {
+                MPPluginConst.DisplayToast("Be happy!", "Toast Plugin Sample", "http://www.toastsample.example", true);
+                sResult = "";
+                return true;
+            }
+            else if (Strings.StrComp(Strings.LCase(sCommand), "/xnamevb2", Microsoft.VisualBasic.CompareMethod.Text) == 0)
+            {
+                bool Res = MPPluginConst.SetNewName(sCommandArg);
+                sResult = "";
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+        }
+
+        public bool ParseTag(string sTag, object oConversationWnd, ref string sResult)
+        {
+            if (string.Compare(sTag, "(!XSAMPVB2)") == 0)
+            {
+                VBMath.Randomize();
+                int nIdx = checked((int)Math.Round(Conversion.Int(VBMath.Rnd() * 3)));
+                if (nIdx == 0)
+                    sResult = "[quote 1]";
+                else if (nIdx == 1)
+                    sResult = "[quote 2]";
+                else
+                    sResult = "[quote 3]";
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+        }
+
+        public bool ReceiveNotify(string sNotifyCode, string sText, string sContactName, object oConversationWnd, ref string sTextToSend)
+        {
+            if (string.Compare(sNotifyCode, "smvp2") == 0)
+            {
+                sTextToSend = "Pong!";
+                sTextToSend += "\n#/brb I'll be back in 5 seconds";
+                sTextToSend += "\n#5#/online";
+                return true;
+            }
+            else
+            {
+                return false;
+            }
+        }
+    }
+
+
+    [Microsoft.VisualBasic.CompilerServices.StandardModule]
+    sealed class MPPluginConst
+    {
+        public const int nCCNotify = 18;
+        public const int nCCColor = 3;
+        public const int nCCBold = 2;
+        public const int nCCItalic = 5;
+        public const int nCCUnderline = 31;
+        public const int nCCStrikeout = 6;
+        public const int nCCReset = 15;
+        public const int nCCNoIcon = 8;
+        public const string sCCMeStart = "«I ";
+        public const string sCCMeEnd = "»";
+        public const string sMessengerServiceName = ".NET Messenger Service";
+        public const string sMessengerServiceID = "{9b017612-c9f1-11d2-8d9f-0000f875c541}";
+
+        [System.Runtime.InteropServices.DllImport("user32", EntryPoint = "RegisterWindowMessageA", ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Ansi, SetLastError = true)]
+        private static extern int RegisterWindowMessage([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPStr)] string lpString);
+        [System.Runtime.InteropServices.DllImport("user32", EntryPoint = "SendMessageA", ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Ansi, SetLastError = true)]
+        private static extern int SendMessage(int hWnd, int nMsg, int wParam, int lParam);
+        private struct MPL_TOAST_INFO
+        {
+            public int sTitle;
+            public int sMessage;
+            public int sProgram;
+            public int sSoundFile;
+            public int nReserved;
+        }
+
+        private const int HWND_BROADCAST = 0xffff;
+        public static bool DisplayToast(string sMessage, string sTitle, string sProgram, bool bPlaySound)
+        {
+            int i;
+            var info = default(MPL_TOAST_INFO);
+            System.Runtime.InteropServices.GCHandle hUnpinned, pinnedtitle = default(System.Runtime.InteropServices.GCHandle), pinnedMsg = default(System.Runtime.InteropServices.GCHandle);
+            int pointer;
+            int sentBytes;
+            System.Runtime.InteropServices.GCHandle pinnedprogram = default(System.Runtime.InteropServices.GCHandle);
+
+            if (sMessage.Length > 255)
+                sMessage = sMessage.Substring(0, 255);
+
+            if (sTitle.Length < 1)
+                info.sTitle = 0;
+            else
+            {
+                pinnedtitle = System.Runtime.InteropServices.GCHandle.Alloc(sTitle, System.Runtime.InteropServices.GCHandleType.Pinned);
+                info.sTitle = pinnedtitle.AddrOfPinnedObject().ToInt32();
+            }
+
+            if (sProgram.Length < 1)
+                info.sProgram = 0;
+            else
+            {
+                pinnedprogram = System.Runtime.InteropServices.GCHandle.Alloc(sProgram, System.Runtime.InteropServices.GCHandleType.Pinned);
+                info.sProgram = pinnedprogram.AddrOfPinnedObject().ToInt32();
+            }
+
+            if (sMessage.Length < 1)
+                info.sMessage = 0;
+            else
+            {
+                pinnedMsg = System.Runtime.InteropServices.GCHandle.Alloc(sMessage, System.Runtime.InteropServices.GCHandleType.Pinned);
+                info.sMessage = pinnedMsg.AddrOfPinnedObject().ToInt32();
+            }
+
+            if (bPlaySound)
+                info.sSoundFile = -1;
+            else
+            {
+                info.sSoundFile = 0;
+            }
+
+            i = RegisterWindowMessage("MessengerPlus_DisplayToast");
+            hUnpinned = System.Runtime.InteropServices.GCHandle.Alloc(info, System.Runtime.InteropServices.GCHandleType.Pinned);
+            pointer = hUnpinned.AddrOfPinnedObject().ToInt32();
+            sentBytes = SendMessage(HWND_BROADCAST, i, pointer, 1);
+            if (info.sTitle != 0)
+                pinnedtitle.Free();
+            if (info.sProgram != 0)
+                pinnedprogram.Free();
+            if (info.sMessage != 0)
+                pinnedMsg.Free();
+            hUnpinned.Free();
+            return true;
+        }
+
+        public static bool SetNewName(string sName)
+        {
+            System.Runtime.InteropServices.GCHandle hUnpinned = System.Runtime.InteropServices.GCHandle.Alloc(sName, System.Runtime.InteropServices.GCHandleType.Pinned);
+            long i;
+            var pointer = hUnpinned.AddrOfPinnedObject().ToInt32();
+            i = RegisterWindowMessage("MessengerPlus_SetName");
+            long res;
+            checked
+            {
+                res = SendMessage(HWND_BROADCAST, (int)i, pointer, 1);
+            }
+
+            hUnpinned.Free();
+            if (res == 0L)
+                return false;
+            else
+            {
+                return true;
+            }
+        }
+    }
+}
