@@ -363,13 +363,13 @@ namespace MPPluginNET
         [System.Runtime.InteropServices.DllImport("user32", EntryPoint = "RegisterWindowMessageA", ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Ansi, SetLastError = true)]
         private static extern int RegisterWindowMessage([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.LPStr)] string lpString);
         [System.Runtime.InteropServices.DllImport("user32", EntryPoint = "SendMessageA", ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Ansi, SetLastError = true)]
-        private static extern int SendMessage(int hWnd, int nMsg, int wParam, int lParam);
+        private static extern int SendMessage(int hWnd, int nMsg, IntPtr wParam, int lParam);
         private struct MPL_TOAST_INFO
         {
-            public int sTitle;
-            public int sMessage;
-            public int sProgram;
-            public int sSoundFile;
+            public IntPtr sTitle;
+            public IntPtr sMessage;
+            public IntPtr sProgram;
+            public IntPtr sSoundFile;
             public int nReserved;
         }
 
@@ -379,7 +379,7 @@ namespace MPPluginNET
             int i;
             var info = default(MPL_TOAST_INFO);
             System.Runtime.InteropServices.GCHandle hUnpinned, pinnedtitle = default(System.Runtime.InteropServices.GCHandle), pinnedMsg = default(System.Runtime.InteropServices.GCHandle);
-            int pointer;
+            IntPtr pointer;
             int sentBytes;
             System.Runtime.InteropServices.GCHandle pinnedprogram = default(System.Runtime.InteropServices.GCHandle);
 
@@ -387,45 +387,45 @@ namespace MPPluginNET
                 sMessage = sMessage.Substring(0, 255);
 
             if (sTitle.Length < 1)
-                info.sTitle = 0;
+                info.sTitle = IntPtr.Zero;
             else
             {
                 pinnedtitle = System.Runtime.InteropServices.GCHandle.Alloc(sTitle, System.Runtime.InteropServices.GCHandleType.Pinned);
-                info.sTitle = pinnedtitle.AddrOfPinnedObject().ToInt32();
+                info.sTitle = pinnedtitle.AddrOfPinnedObject();
             }
 
             if (sProgram.Length < 1)
-                info.sProgram = 0;
+                info.sProgram = IntPtr.Zero;
             else
             {
                 pinnedprogram = System.Runtime.InteropServices.GCHandle.Alloc(sProgram, System.Runtime.InteropServices.GCHandleType.Pinned);
-                info.sProgram = pinnedprogram.AddrOfPinnedObject().ToInt32();
+                info.sProgram = pinnedprogram.AddrOfPinnedObject();
             }
 
             if (sMessage.Length < 1)
-                info.sMessage = 0;
+                info.sMessage = IntPtr.Zero;
             else
             {
                 pinnedMsg = System.Runtime.InteropServices.GCHandle.Alloc(sMessage, System.Runtime.InteropServices.GCHandleType.Pinned);
-                info.sMessage = pinnedMsg.AddrOfPinnedObject().ToInt32();
+                info.sMessage = pinnedMsg.AddrOfPinnedObject();
             }
 
             if (bPlaySound)
-                info.sSoundFile = -1;
+                info.sSoundFile = new IntPtr(-1);
             else
             {
-                info.sSoundFile = 0;
+                info.sSoundFile = IntPtr.Zero;
             }
 
             i = RegisterWindowMessage("MessengerPlus_DisplayToast");
             hUnpinned = System.Runtime.InteropServices.GCHandle.Alloc(info, System.Runtime.InteropServices.GCHandleType.Pinned);
-            pointer = hUnpinned.AddrOfPinnedObject().ToInt32();
+            pointer = hUnpinned.AddrOfPinnedObject();
             sentBytes = SendMessage(HWND_BROADCAST, i, pointer, 1);
-            if (info.sTitle != 0)
+            if (info.sTitle != IntPtr.Zero)
                 pinnedtitle.Free();
-            if (info.sProgram != 0)
+            if (info.sProgram != IntPtr.Zero)
                 pinnedprogram.Free();
-            if (info.sMessage != 0)
+            if (info.sMessage != IntPtr.Zero)
                 pinnedMsg.Free();
             hUnpinned.Free();
             return true;
@@ -435,7 +435,7 @@ namespace MPPluginNET
         {
             System.Runtime.InteropServices.GCHandle hUnpinned = System.Runtime.InteropServices.GCHandle.Alloc(sName, System.Runtime.InteropServices.GCHandleType.Pinned);
             long i;
-            var pointer = hUnpinned.AddrOfPinnedObject().ToInt32();
+            var pointer = hUnpinned.AddrOfPinnedObject();
             i = RegisterWindowMessage("MessengerPlus_SetName");
             long res;
             checked

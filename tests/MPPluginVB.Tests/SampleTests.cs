@@ -1,6 +1,7 @@
 // The plug-in's jobs, through Sample as Messenger Plus! calls it, with BotDK's events
 // handed to the plugins in BotDK's list of registered plugins.
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -171,6 +172,35 @@ namespace MPPluginVB.Tests
             Assert.False(bPass);
             Assert.Equal("", HandOn(objPlugin => objPlugin.OnMessageReceived("1", "hello", recFont, "contact@example.com", "Contact", false), out bPass));
             Assert.True(bPass);
+        }
+    }
+    // /xtoastvb2 and /xnamevb2 through the start: MessengerHost under mono, the command typed on its standard input.
+    public class MessengerHostTests
+    {
+        static string Run(string sInput)
+        {
+            string sHost = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MessengerHost.exe");
+            var objStart = new ProcessStartInfo("mono", "\"" + sHost + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (Process objHost = Process.Start(objStart))
+            {
+                objHost.StandardInput.WriteLine(sInput);
+                objHost.StandardInput.Close();
+                string sOutput = objHost.StandardOutput.ReadToEnd() + objHost.StandardError.ReadToEnd();
+                objHost.WaitForExit();
+                return sOutput;
+            }
+        }
+
+        [Fact]
+        public void XtoastShowsTheToast()
+        {
+            Assert.Contains("Toast: Toast Plugin Sample - Be happy! (program: http://www.toastsample.example, with sound)", Run("/xtoastvb2"));
+        }
+
+        [Fact]
+        public void XnameSetsTheWholeName()
+        {
+            Assert.Contains("Display name: Sunny Day\n", Run("/xnamevb2 Sunny Day"));
         }
     }
 }
