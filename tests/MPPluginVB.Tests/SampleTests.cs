@@ -180,12 +180,12 @@ namespace MPPluginVB.Tests
         static string Run(string sInput)
         {
             string sHost = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MessengerHost.exe");
-            var objStart = new ProcessStartInfo("mono", "\"" + sHost + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            var objStart = new ProcessStartInfo("mono", "\"" + sHost + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
             using (Process objHost = Process.Start(objStart))
             {
                 objHost.StandardInput.WriteLine(sInput);
                 objHost.StandardInput.Close();
-                string sOutput = objHost.StandardOutput.ReadToEnd() + objHost.StandardError.ReadToEnd();
+                string sOutput = objHost.StandardOutput.ReadToEnd();
                 objHost.WaitForExit();
                 return sOutput;
             }
