@@ -53,13 +53,13 @@ namespace MPPluginNET
         {
             if (Microsoft.VisualBasic.CompilerServices.StringType.StrCmp(Strings.LCase(Strings.Mid(sMessage, 1, 6)), "!hello", false) == 0)
             {
-                BotDK.FONT_INFO semi = default;
-                semi.Name = "MS Sans Serif";
-                semi.Color = 0xff;
-                semi.Style = 3;
-                semi.CharacterSet = 0;
-                semi.PitchAndFamily = 18;
-                m_objBotDKHost.SendMessage(sSessionID, false, semi, "Hi! How's life?");
+                BotDK.FONT_INFO recReplyFont = default;
+                recReplyFont.Name = "MS Sans Serif";
+                recReplyFont.Color = 0xff;
+                recReplyFont.Style = 3;
+                recReplyFont.CharacterSet = 0;
+                recReplyFont.PitchAndFamily = 18;
+                m_objBotDKHost.SendMessage(sSessionID, false, recReplyFont, "Hi! How's life?");
                 return false;
             }
             else
@@ -80,15 +80,15 @@ namespace MPPluginNET
 
         public bool OnMessageReceived(string sSessionID, string sMessage, BotDK.FONT_INFO recFontInfo, string sSenderSignIn, string sSenderFriendly, bool bHidden)
         {
-            BotDK.FONT_INFO semi = default;
-            semi.Name = "MS Sans Serif";
-            semi.Color = 0xff;
-            semi.Style = 3;
-            semi.CharacterSet = 0;
-            semi.PitchAndFamily = 18;
+            BotDK.FONT_INFO recReplyFont = default;
+            recReplyFont.Name = "MS Sans Serif";
+            recReplyFont.Color = 0xff;
+            recReplyFont.Style = 3;
+            recReplyFont.CharacterSet = 0;
+            recReplyFont.PitchAndFamily = 18;
             if (Microsoft.VisualBasic.CompilerServices.StringType.StrCmp(Strings.LCase(Strings.Mid(sMessage, 1, 6)), "!hello", false) == 0)
             {
-                m_objBotDKHost.SendMessage(sSessionID, false, semi, "Hi! How's life?");
+                m_objBotDKHost.SendMessage(sSessionID, false, recReplyFont, "Hi! How's life?");
                 return false;
             }
             else
@@ -378,7 +378,7 @@ namespace MPPluginNET
         {
             int i;
             var info = default(MPL_TOAST_INFO);
-            System.Runtime.InteropServices.GCHandle hUnpinned, pinnedtitle = default(System.Runtime.InteropServices.GCHandle), pinnedMsg = default(System.Runtime.InteropServices.GCHandle);
+            System.Runtime.InteropServices.GCHandle pinnedInfo, pinnedtitle = default(System.Runtime.InteropServices.GCHandle), pinnedMsg = default(System.Runtime.InteropServices.GCHandle);
             IntPtr pointer;
             int sentBytes;
             System.Runtime.InteropServices.GCHandle pinnedprogram = default(System.Runtime.InteropServices.GCHandle);
@@ -418,8 +418,8 @@ namespace MPPluginNET
             }
 
             i = RegisterWindowMessage("MessengerPlus_DisplayToast");
-            hUnpinned = System.Runtime.InteropServices.GCHandle.Alloc(info, System.Runtime.InteropServices.GCHandleType.Pinned);
-            pointer = hUnpinned.AddrOfPinnedObject();
+            pinnedInfo = System.Runtime.InteropServices.GCHandle.Alloc(info, System.Runtime.InteropServices.GCHandleType.Pinned);
+            pointer = pinnedInfo.AddrOfPinnedObject();
             sentBytes = SendMessage(HWND_BROADCAST, i, pointer, 1);
             if (info.sTitle != IntPtr.Zero)
                 pinnedtitle.Free();
@@ -427,15 +427,15 @@ namespace MPPluginNET
                 pinnedprogram.Free();
             if (info.sMessage != IntPtr.Zero)
                 pinnedMsg.Free();
-            hUnpinned.Free();
+            pinnedInfo.Free();
             return true;
         }
 
         public static bool SetNewName(string sName)
         {
-            System.Runtime.InteropServices.GCHandle hUnpinned = System.Runtime.InteropServices.GCHandle.Alloc(sName, System.Runtime.InteropServices.GCHandleType.Pinned);
+            System.Runtime.InteropServices.GCHandle pinnedName = System.Runtime.InteropServices.GCHandle.Alloc(sName, System.Runtime.InteropServices.GCHandleType.Pinned);
             long i;
-            var pointer = hUnpinned.AddrOfPinnedObject();
+            var pointer = pinnedName.AddrOfPinnedObject();
             i = RegisterWindowMessage("MessengerPlus_SetName");
             long res;
             checked
@@ -443,7 +443,7 @@ namespace MPPluginNET
                 res = SendMessage(HWND_BROADCAST, (int)i, pointer, 1);
             }
 
-            hUnpinned.Free();
+            pinnedName.Free();
             if (res == 0L)
                 return false;
             else
