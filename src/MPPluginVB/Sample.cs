@@ -203,15 +203,13 @@ namespace MPPluginNET
             {
             }
 
-            object Uninit = null;
-            return Uninit;
+            return null;
         }
 
         public object Configure()
         {
             Interaction.MsgBox("Sample plugin made in Visual Basic .NET, extended with BotDK features!\nAuthors: Quillfox, Brambleton", default, "About Sample in VB...");
-            object Config = null;
-            return Config;
+            return null;
         }
 
         public bool GetPublishInfo(ref string sPluginName, ref int nCommandCount, ref int nTagCount)
@@ -252,8 +250,7 @@ namespace MPPluginNET
                 sHelp = "new name";
             }
 
-            object cmdInfo = null;
-            return cmdInfo;
+            return null;
         }
 
         public object GetPublishTagInfo(int nTagIdx, ref string sName, ref string sValue)
@@ -264,8 +261,7 @@ namespace MPPluginNET
                 sValue = "(!XSAMPVB2)";
             }
 
-            object tagInfo = null;
-            return tagInfo;
+            return null;
         }
 
         public bool ParseCommand(string sCommand, string sCommandArg, object oConversationWnd, ref string sResult)
@@ -297,7 +293,7 @@ namespace MPPluginNET
             }
             else if (Strings.StrComp(Strings.LCase(sCommand), "/xnamevb2", Microsoft.VisualBasic.CompareMethod.Text) == 0)
             {
-                bool Res = MPPluginConst.SetNewName(sCommandArg);
+                MPPluginConst.SetNewName(sCommandArg);
                 sResult = "";
                 return true;
             }
@@ -380,7 +376,6 @@ namespace MPPluginNET
             var info = default(MPL_TOAST_INFO);
             System.Runtime.InteropServices.GCHandle pinnedInfo, pinnedtitle = default(System.Runtime.InteropServices.GCHandle), pinnedMsg = default(System.Runtime.InteropServices.GCHandle);
             IntPtr pointer;
-            int sentBytes;
             System.Runtime.InteropServices.GCHandle pinnedprogram = default(System.Runtime.InteropServices.GCHandle);
 
             if (sMessage.Length > 255)
@@ -420,7 +415,7 @@ namespace MPPluginNET
             i = RegisterWindowMessage("MessengerPlus_DisplayToast");
             pinnedInfo = System.Runtime.InteropServices.GCHandle.Alloc(info, System.Runtime.InteropServices.GCHandleType.Pinned);
             pointer = pinnedInfo.AddrOfPinnedObject();
-            sentBytes = SendMessage(HWND_BROADCAST, i, pointer, 1);
+            SendMessage(HWND_BROADCAST, i, pointer, 1);
             if (info.sTitle != IntPtr.Zero)
                 pinnedtitle.Free();
             if (info.sProgram != IntPtr.Zero)
