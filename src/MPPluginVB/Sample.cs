@@ -308,7 +308,7 @@ namespace MPPluginNET
             if (string.Compare(sTag, "(!XSAMPVB2)") == 0)
             {
                 VBMath.Randomize();
-                int nIdx = checked((int)Math.Round(Conversion.Int(VBMath.Rnd() * 3)));
+                int nIdx = (int)Conversion.Int(VBMath.Rnd() * 3);
                 if (nIdx == 0)
                     sResult = "[quote 1]";
                 else if (nIdx == 1)
