@@ -51,7 +51,7 @@ namespace MPPluginNET
 
         public bool OnMessageSent(string sSessionID, string sMessage, BotDK.FONT_INFO recFontInfo)
         {
-            if (Microsoft.VisualBasic.CompilerServices.StringType.StrCmp(Strings.LCase(Strings.Mid(sMessage, 1, 6)), "!hello", false) == 0)
+            if (Strings.StrComp(Strings.LCase(Strings.Mid(sMessage, 1, 6)), "!hello", Microsoft.VisualBasic.CompareMethod.Binary) == 0)
             {
                 BotDK.FONT_INFO recReplyFont = default;
                 recReplyFont.Name = "MS Sans Serif";
@@ -86,7 +86,7 @@ namespace MPPluginNET
             recReplyFont.Style = 3;
             recReplyFont.CharacterSet = 0;
             recReplyFont.PitchAndFamily = 18;
-            if (Microsoft.VisualBasic.CompilerServices.StringType.StrCmp(Strings.LCase(Strings.Mid(sMessage, 1, 6)), "!hello", false) == 0)
+            if (Strings.StrComp(Strings.LCase(Strings.Mid(sMessage, 1, 6)), "!hello", Microsoft.VisualBasic.CompareMethod.Binary) == 0)
             {
                 m_objBotDKHost.SendMessage(sSessionID, false, recReplyFont, "Hi! How's life?");
                 return false;
@@ -340,8 +340,7 @@ namespace MPPluginNET
     }
 
 
-    [Microsoft.VisualBasic.CompilerServices.StandardModule]
-    sealed class MPPluginConst
+    static class MPPluginConst
     {
         public const int nCCNotify = 18;
         public const int nCCColor = 3;

@@ -47,7 +47,10 @@ namespace Microsoft.VisualBasic
 
         public static int StrComp(string sLeft, string sRight, CompareMethod nCompare)
         {
-            return Math.Sign(CompilerServices.StringType.StrCmp(sLeft, sRight, nCompare == CompareMethod.Text));
+            // VB takes Nothing for an empty text; Binary compares the characters' codes
+            if (nCompare == CompareMethod.Text)
+                return Math.Sign(CultureInfo.CurrentCulture.CompareInfo.Compare(sLeft ?? "", sRight ?? "", CompareOptions.IgnoreCase));
+            return Math.Sign(string.CompareOrdinal(sLeft ?? "", sRight ?? ""));
         }
     }
 
@@ -81,25 +84,6 @@ namespace Microsoft.VisualBasic
         public static float Int(float nNumber)
         {
             return (float)Math.Floor(nNumber);
-        }
-    }
-}
-
-namespace Microsoft.VisualBasic.CompilerServices
-{
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class StandardModuleAttribute : Attribute
-    {
-    }
-
-    public static class StringType
-    {
-        // VB takes Nothing for an empty text; bTextCompare false compares the characters' codes
-        public static int StrCmp(string sLeft, string sRight, bool bTextCompare)
-        {
-            if (bTextCompare)
-                return CultureInfo.CurrentCulture.CompareInfo.Compare(sLeft ?? "", sRight ?? "", CompareOptions.IgnoreCase);
-            return string.CompareOrdinal(sLeft ?? "", sRight ?? "");
         }
     }
 }
